@@ -241,11 +241,8 @@ namespace LanbeNo
                     // fields are returned to the caller.
                     if (lastReadFields.Count() == 0)
                         readOK = false;
-                    else
-                    {
-                        fields.Clear();
-                        fields = lastReadFields;
-                    }
+                    fields.Clear();
+                    fields = lastReadFields;
                 }
                 else if (currDatatype.StartsWith("AR"))//Array processing
                 {
