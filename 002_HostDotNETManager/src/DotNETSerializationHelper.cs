@@ -7,8 +7,6 @@ using System.Collections.Generic;
 /// </summary>
 public class DotNETSerializationHelper{
 
-#region methodbody IsSerialiable(Type)
-
     /// <summary>
     /// Checks if the type is serializable by looking at the hierarchy.
     /// </summary>
@@ -43,6 +41,4 @@ public class DotNETSerializationHelper{
         // matches, including the generic ICollection`1 shown by name.
         return type.GetInterface(typeof(ICollection).Name) != null ? true : false;
     }
-#endregion methodbody
-
 }
