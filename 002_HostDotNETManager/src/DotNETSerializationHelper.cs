@@ -38,7 +38,7 @@ public class DotNETSerializationHelper{
     public static bool IsCollection(Type type)
     {
         // Looks the interface up by its simple name only, so any interface named ICollection
-        // matches, including the generic ICollection`1 shown by name.
-        return type.GetInterface(typeof(ICollection).Name) != null ? true : false;
+        // matches; a type with only the generic ICollection`1 does not.
+        return type.GetInterface(typeof(ICollection).Name) != null;
     }
 }
