@@ -143,8 +143,7 @@ namespace HostDotNETManager
 									for (int i=0; i<tok.Length; i++)
 									{
 										strName += ",";
-										byte b = tok[i];
-										strName += b.ToString();
+										strName += tok[i].ToString();
 									}
 								}
 								// AssemblyVersion muss höher als vorhandene sein, sonst übergehen
