@@ -213,24 +213,24 @@ namespace LanbeNo
                     var currMemberDatatype = fields[0];
 
                     int arraySize = 0;
-                    bool isArraySubsctruct = false;
+                    bool isArraySubstruct = false;
                     string str = fields[8];
                     if (fields[0].Contains("AR") && str.Length != 0)
                     {
-                        isArraySubsctruct = true;
+                        isArraySubstruct = true;
                         arraySize = int.Parse(str);
                     }
 
                     // Recursion consumes the nested structure's rows and returns the row after
                     // them, which becomes the next one examined here.
-                    List<string> lastReadFields = ProcessStruct(currStructName, RemoveArrayIndexes(fields[1]), currMemberDatatype, isArraySubsctruct, arraySize, ref reader);
+                    List<string> lastReadFields = ProcessStruct(currStructName, RemoveArrayIndexes(fields[1]), currMemberDatatype, isArraySubstruct, arraySize, ref reader);
                     lastLine = true;
                     
                     DataTypeMember currStructMember = new DataTypeMember();
                     currStructMember.Type = new DataType(_providerTypes, "TAG:", "P_", SourceName, Structures);
                     currStructMember.Type.Name = currStructName;
                     currStructMember.Type.Type = TagType.Struct;
-                    if (isArraySubsctruct)
+                    if (isArraySubstruct)
                         currStructMember.Dimensions = new List<int>() { arraySize + 1 }.ToArray();
                     else
                         currStructMember.Dimensions = GetDimensions(fields[0]);
