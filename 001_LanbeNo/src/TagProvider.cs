@@ -210,7 +210,6 @@ namespace LanbeNo
                 if (IsStructDefinition(currDatatype))
                 {
                     var currStructName = fields[17];
-                    var currMemberDatatype = fields[0];
 
                     int arraySize = 0;
                     bool isArraySubstruct = false;
@@ -223,7 +222,7 @@ namespace LanbeNo
 
                     // Recursion consumes the nested structure's rows and returns the row after
                     // them, which becomes the next one examined here.
-                    List<string> lastReadFields = ProcessStruct(currStructName, RemoveArrayIndexes(fields[1]), currMemberDatatype, isArraySubstruct, arraySize, ref reader);
+                    List<string> lastReadFields = ProcessStruct(currStructName, RemoveArrayIndexes(fields[1]), currDatatype, isArraySubstruct, arraySize, ref reader);
                     lastLine = true;
                     
                     DataTypeMember currStructMember = new DataTypeMember();
