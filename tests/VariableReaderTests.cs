@@ -49,21 +49,28 @@ public class VariableReaderTests
             Row("USTRUC-S", "Motor.Position", structType: "PositionType"),
             Row("F32-R", "Motor.Position.X"),
             Row("F32-R", "Motor.Position.Y"),
+            Row("AR1USTRUC-S", "Motor.Axes()", "1", structType: "AxisType"),
+            Row("USTRUC-S", "Motor.Axes(0)", structType: "AxisType"),
+            Row("USTRUC-S", "Motor.Axes(1)", structType: "AxisType"),
+            Row("STR-S", "Motor.Axes.Name"),
             Row("AR1USTRUC-S", "Axis()", "1", structType: "AxisType"),
+            Row("USTRUC-S", "Axis(0)", structType: "AxisType"),
             Row("USTRUC-S", "Axis(1)", structType: "AxisType"),
-            Row("STR-S", "Axis.Name")));
+            Row("STR-S", "Axis.Name"),
+            Row("AR2C-B", "Flags()", "1", "1")));
 
-        Assert.Equal(new[] { "Speed", "Odd", "Motor", "Axis" }, variables.Keys);
+        Assert.Equal(new[] { "Speed", "Odd", "Motor", "Axis", "Flags" }, variables.Keys);
         Assert.Equal(TagType.Int, variables["Speed"].DataType.Type);
         Assert.Null(variables["Speed"].Dimensions);
         Assert.Equal(TagType.Unsupported, variables["Odd"].DataType.Type);
         Assert.Equal("MotorType", variables["Motor"].DataType.Name);
         Assert.Equal(TagType.Struct, variables["Motor"].DataType.Type);
         Assert.Equal(new[] { 2 }, variables["Axis"].Dimensions);
+        Assert.Equal(TagType.Bool, variables["Flags"].DataType.Type);
 
         var types = reader.GetProviderTypes();
-        Assert.Equal(new[] { "Boolean", "Integer", "Real", "String", "Unsupported", "PositionType", "MotorType", "AxisType" }, types.Keys);
-        Assert.Equal("Run:Boolean History:Integer[3,2] Position:PositionType", Members(types["MotorType"]));
+        Assert.Equal(new[] { "Boolean", "Integer", "Real", "String", "Unsupported", "PositionType", "AxisType", "MotorType" }, types.Keys);
+        Assert.Equal("Run:Boolean History:Integer[3,2] Position:PositionType Axes:AxisType[2]", Members(types["MotorType"]));
         Assert.Equal("X:Real Y:Real", Members(types["PositionType"]));
         Assert.Equal("Name:String", Members(types["AxisType"]));
     }

@@ -184,11 +184,11 @@ namespace LanbeNo
             listStruct.Type = TagType.Struct;
 
             // Rows for each element of an array of structures come before the member rows, so they
-            // are skipped here; only the first array1Dsize rows are consumed, which is one fewer
-            // than the dimension set by the caller.
+            // are skipped here; array1Dsize is the highest index, so array1Dsize + 1 rows are
+            // consumed, as many as the dimension set by the caller.
             if (isArray)
             {
-                for (int i = 0; i < array1Dsize; i++)
+                for (int i = 0; i <= array1Dsize; i++)
                     reader.ReadRow(fields);
                 fields.Clear();
             }
@@ -439,7 +439,7 @@ namespace LanbeNo
             dictionaryGALNOTRO.Add("BCD32", constInt);
             dictionaryGALNOTRO.Add("F32", constReal);
             dictionaryGALNOTRO.Add("AR1C", constBool);
-            dictionaryGALNOTRO.Add("AR2C", constInt);
+            dictionaryGALNOTRO.Add("AR2C", constBool);
             dictionaryGALNOTRO.Add("AR1US8", constInt);
             dictionaryGALNOTRO.Add("AR2US8", constInt);
             dictionaryGALNOTRO.Add("STR", constStr);
