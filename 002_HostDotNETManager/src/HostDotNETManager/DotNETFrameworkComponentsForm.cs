@@ -86,7 +86,7 @@ namespace HostDotNETManager
 			{
 				if (item.Text != it.GetName())
 					continue;
-				if (item.SubItems[1].Text != it.GetNamespace())
+				if (item.SubItems[1].Text != (it.GetNamespace() ?? ""))
 					continue;
 				AssemblyName aName = it.GetAssemblyName();
 				if (item.SubItems[2].Text != aName.Name + " (" + aName.Version.ToString() + ")")

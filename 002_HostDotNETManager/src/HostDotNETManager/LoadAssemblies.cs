@@ -186,10 +186,10 @@ namespace HostDotNETManager
 													t.IsSubclassOf(typeof(System.Windows.Forms.Control)))
 											{
 												// System-Namespaces überspringen
-												if (t.Namespace.StartsWith("Microsoft.VisualStudio", true, null)	||
+												if (t.Namespace != null && (t.Namespace.StartsWith("Microsoft.VisualStudio", true, null)	||
 													t.Namespace.StartsWith("Microsoft.VSDesigner", true, null)	||
 													t.Namespace.StartsWith("Microsoft.Aspnet", true, null)		||
-													t.Namespace.StartsWith("System.Design", true, null))
+													t.Namespace.StartsWith("System.Design", true, null)))
 													continue;
 
 												// A ToolboxItem attribute with a null type hides the
@@ -211,9 +211,7 @@ namespace HostDotNETManager
 														}
 														if (attributes[j] is System.Drawing.ToolboxBitmapAttribute)
 														{
-															// GetImage is given the runtime type of the Type
-															// object, not t itself.
-															imgToolbox = ((ToolboxBitmapAttribute)attributes[j]).GetImage(t.GetType());
+															imgToolbox = ((ToolboxBitmapAttribute)attributes[j]).GetImage(t);
 														}
 													}
 													if (bToolboxItem == false)
@@ -316,7 +314,7 @@ namespace HostDotNETManager
 									}
 									if (attributes[j] is System.Drawing.ToolboxBitmapAttribute)
 									{
-										imgToolbox = ((ToolboxBitmapAttribute)attributes[j]).GetImage(t.GetType());
+										imgToolbox = ((ToolboxBitmapAttribute)attributes[j]).GetImage(t);
 									}
 								}
 								if (bToolboxItem == false)
